@@ -69,10 +69,16 @@ namespace RscOptimizedRmtIFace.Wrappers
 			Init (box, server);
 		}
 
+		/// <summary>
+		/// A failed clean-up is swallowed: the server may be gone, and a throw here ends the process.
+		/// </summary>
 		~ControlBoxWrap() 
 		{
-			box.DetachListener (boxListener);
-			sponsor.Unregister ((MarshalByRefObject)box);
+			try {
+				box.DetachListener (boxListener);
+				sponsor.Unregister ((MarshalByRefObject)box);
+			} catch (Exception) {
+			}
 		}
 
 		delegate object RmtCallMethod();

@@ -105,9 +105,15 @@ namespace RscOptimizedRmtIFace.Wrappers
 			Init (server);
 		}
 
+		/// <summary>
+		/// A failed detach is swallowed: the server may be gone, and a throw here ends the process.
+		/// </summary>
 		~ServerWrap() 
 		{
-			server.DetachServerListener (serverListener);
+			try {
+				server.DetachServerListener (serverListener);
+			} catch (Exception) {
+			}
 		}
 
 		public object Tag

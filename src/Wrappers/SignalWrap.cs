@@ -20,6 +20,7 @@ namespace RscOptimizedRmtIFace.Wrappers
 			this.box = box;
 			this.props = props;
 			this.state = stateGroup.GetSignalAssertionState (props.ID);
+			this.assertType = stateGroup.GetSignalAssertionType (props.ID);
 		}
 
 		public object Tag

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using RscOptimizedRmtIFace.Wrappers;
-using RscServerStub;
 using Xunit;
 
 namespace RscOptimizedRmtIFace.Tests

@@ -42,7 +42,13 @@ namespace RscOptimizedRmtIFace {
 						fileLock.WaitOne ();
 					} catch (Exception) {
 					}
-					outp = new StreamWriter (File.Open (logFileName, FileMode.Append));
+					try {
+						outp = new StreamWriter (File.Open (logFileName, FileMode.Append));
+					} catch (Exception) {
+						// No CloseFile follows a failed open, so the semaphore is released here.
+						fileLock.Release ();
+						throw;
+					}
 				}
 			}
 		}

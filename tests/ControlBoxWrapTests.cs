@@ -1,4 +1,6 @@
 using System;
+using System.Net.Sockets;
+using System.Runtime.Remoting;
 using RscOptimizedRmtIFace.Wrappers;
 using RscServerStub;
 using Xunit;
@@ -166,15 +168,17 @@ namespace RscOptimizedRmtIFace.Tests
 		}
 
 		[Fact]
-		public void DropsTheCommandForABoxTheServerNoLongerKnows ()
+		public void ACommandForABoxTheServerNoLongerKnowsFails ()
 		{
 			ControlBoxWrap box = standIn.Connect ().Boxes [1];
 			standIn.Stop ();
 			standIn.Start (1);
 
-			box.KvmAddress = "nowhere";
+			Exception e = Record.Exception (() => box.KvmAddress = "nowhere");
 
+			Assert.True (e is RemotingException || e is SocketException, "" + e);
 			Assert.Equal ("", box.KvmAddress);
+			Assert.Throws (e.GetType (), () => box.PowerCyclePoll ());
 		}
 	}
 }

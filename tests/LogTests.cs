@@ -1,11 +1,21 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using RscOptimizedRmtIFace;
 using Xunit;
 
 namespace RscOptimizedRmtIFace.Tests
 {
+	/// <summary>
+	/// Alone, since one test here keeps the log file from being opened.
+	/// </summary>
+	[CollectionDefinition ("Log", DisableParallelization = true)]
+	public class LogCollection
+	{
+	}
+
+	[Collection ("Log")]
 	public class LogTests
 	{
 		[Fact]
@@ -34,6 +44,23 @@ namespace RscOptimizedRmtIFace.Tests
 				Assert.Contains ("[Severity: Med]", text);
 				Assert.Contains ("System.InvalidOperationException" + Environment.NewLine + "log test failure", text);
 			}
+		}
+
+		[Fact]
+		public void AFileThatCannotBeOpenedDoesNotBlockLaterWrites ()
+		{
+			string file = Process.GetCurrentProcess ().MainModule.ModuleName + ".log";
+			File.Delete (file);
+			Directory.CreateDirectory (file);
+			try {
+				Assert.ThrowsAny<Exception> (() => Log.Instance.Write ("not written", Severity.Low));
+			} finally {
+				Directory.Delete (file);
+			}
+
+			Task write = Task.Run (() => Log.Instance.Write ("written", Severity.Low));
+			Assert.True (write.Wait (5000));
+			Assert.Contains ("]: written", File.ReadAllText (file));
 		}
 	}
 }

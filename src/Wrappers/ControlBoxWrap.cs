@@ -88,10 +88,13 @@ namespace RscOptimizedRmtIFace.Wrappers
 		/// call is retried once.
 		/// </summary>
 		private object RmtCall(RmtCallMethod tryMethod) {
+			Exception first_e;
 			try {
 				return tryMethod ();
-			} catch (System.Net.Sockets.SocketException) {
-			} catch (System.Runtime.Remoting.RemotingException) {
+			} catch (System.Net.Sockets.SocketException se) {
+				first_e = se;
+			} catch (System.Runtime.Remoting.RemotingException re) {
+				first_e = re;
 			}
 			Exception rc_e = null;
 			IControlBox newBox;
@@ -115,9 +118,8 @@ namespace RscOptimizedRmtIFace.Wrappers
 				Log.Instance.Write ("Failed to execute a command " + rc_e.Message, Severity.Med);
 				throw rc_e;
 			}
-			// Reached when the server no longer knows the guid; the command is silently dropped
-			// and callers get null.
-			return null;
+			// Reached when the server no longer knows the guid; callers get the first failure.
+			throw first_e;
 		}
 
 		public object Tag
@@ -340,7 +342,7 @@ namespace RscOptimizedRmtIFace.Wrappers
 
 		public PwrCycleStatus PowerCyclePoll()
 		{
-			// The cast from null would throw if the box could not be found again.
+			// RmtCall throws if the box could not be found again, so the cast never meets null.
 			return (PwrCycleStatus) RmtCall (
 				() => {
 					return box.PowerCyclePoll (); 

@@ -153,18 +153,24 @@ namespace RscOptimizedRmtIFace.Wrappers
 		{
 			get
 			{
-				return boxes.ToArray ();
+				lock (boxes) {
+					return boxes.ToArray ();
+				}
 			}
 		}
 
 		private void AddBox(ControlBoxWrap box)
 		{
-			boxes.Add (box);
+			lock (boxes) {
+				boxes.Add (box);
+			}
 		}
 
 		private void RemoveBox(ControlBoxWrap box)
 		{
-			boxes.Remove (box);
+			lock (boxes) {
+				boxes.Remove (box);
+			}
 		}
 
 		internal IControlBox GetBox(Guid boxGuid)
@@ -219,9 +225,11 @@ namespace RscOptimizedRmtIFace.Wrappers
 			/// </summary>
 			private ControlBoxWrap FindBox (IControlBox box)
 			{
-				foreach (ControlBoxWrap cb in server.boxes) {
-					if (cb.Guid == box.Guid) {
-						return cb;
+				lock (server.boxes) {
+					foreach (ControlBoxWrap cb in server.boxes) {
+						if (cb.Guid == box.Guid) {
+							return cb;
+						}
 					}
 				}
 				return null;

@@ -115,10 +115,9 @@ namespace RscOptimizedRmtIFace.Wrappers
 
 			set
 			{
-				// The cached value is updated before the remote call, so it stays changed even if
-				// that call throws.
-				assertType = value;
+				// The remote call comes first, so a failure leaves the cached value unchanged.
 				box.SetSignalAssertionType(props.ID, value);
+				assertType = value;
 				notifier.Notify ((ISignalWrapListener l) => l.SignalAssertionTypeChanged(this));
 			}
 		}

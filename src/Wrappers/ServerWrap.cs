@@ -225,9 +225,11 @@ namespace RscOptimizedRmtIFace.Wrappers
 			/// </summary>
 			private ControlBoxWrap FindBox (IControlBox box)
 			{
+				// The guid is a remote call, so it is read once and outside the lock.
+				Guid boxGuid = box.Guid;
 				lock (server.boxes) {
 					foreach (ControlBoxWrap cb in server.boxes) {
-						if (cb.Guid == box.Guid) {
+						if (cb.Guid == boxGuid) {
 							return cb;
 						}
 					}

@@ -101,7 +101,6 @@ namespace RscOptimizedRmtIFace.Wrappers
 			// This indicates that the connection to the server is gone.
 
 			try {
-				rc_e = null;
 				// ServerWrap.GetBox has its own reconnect and retry logic, so a lost server
 				// connection is handled there.
 				newBox = server.GetBox (guid);

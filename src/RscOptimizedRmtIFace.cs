@@ -1,5 +1,4 @@
 using System;
-using RscOptimizedRmtIFace.Wrappers;
 
 namespace RscOptimizedRmtIFace {
 
